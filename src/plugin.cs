@@ -176,8 +176,7 @@ namespace ChestSalvage
                         baseRate.Value, upgradeRate.Value);
                     if (amount > 0)
                     {
-                        int existing;
-                        refunds.TryGetValue(resource.m_resItem, out existing);
+                        refunds.TryGetValue(resource.m_resItem, out int existing);
                         refunds[resource.m_resItem] = existing + amount;
                     }
                 }
@@ -221,7 +220,7 @@ namespace ChestSalvage
                 return "These items return no materials and will be destroyed.";
             }
             int more = lines.Count - MaxPreviewLines;
-            string text = "You get:\n" + string.Join("\n", lines.Take(MaxPreviewLines).ToArray());
+            string text = "You get:\n" + string.Join("\n", lines.Take(MaxPreviewLines));
             return text + (more > 0 ? "\n+ " + more + " more" : "");
         }
 
@@ -237,8 +236,8 @@ namespace ChestSalvage
             List<ItemDrop.ItemData> items = Salvageable(inventory);
             Dictionary<ItemDrop, int> refunds = Refunds(items);
             Debug.Log("Chest Salvage: salvaged " + string.Join(", ", items
-                .Select(i => i.m_shared.m_name + " q" + i.m_quality).ToArray())
-                + " for " + string.Join(", ", refunds.Select(r => r.Value + " " + r.Key.name).ToArray()));
+                .Select(i => i.m_shared.m_name + " q" + i.m_quality))
+                + " for " + string.Join(", ", refunds.Select(r => r.Value + " " + r.Key.name)));
             foreach (ItemDrop.ItemData item in items)
             {
                 inventory.RemoveItem(item);
